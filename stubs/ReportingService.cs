@@ -18,7 +18,7 @@ namespace Brimerel.MIP.Stubs
 
         public byte[] GetExcelExport(Session session, List<ReportExportType> exportTypes, ReportExportUiData uiData, IResultService resultService)
         {
-            var data = Export("Excel", session.GetLoadedPath(), exportTypes, resultService.GetResultForSession(session));
+            var data = Export("Excel", session, exportTypes, resultService);
             _excelExports[session.GetLoadedPath()] = data;
             return data;
         }
@@ -32,7 +32,7 @@ namespace Brimerel.MIP.Stubs
                 message = "Template not found: " + templateFileName;
                 return false;
             }
-            var export = Export("Excel", session.GetLoadedPath(), exportTypes, resultService.GetResultForSession(session));
+            var export = Export("Excel", session, exportTypes, resultService);
             data = File.ReadAllBytes(templateFileName).Concat(export).ToArray();
             message = "Filled template " + templateFileName;
             return true;
@@ -40,17 +40,17 @@ namespace Brimerel.MIP.Stubs
 
         public byte[] GetPdfExport(Session session, List<ReportExportType> exportTypes, ReportExportUiData uiData, IResultService resultService)
         {
-            return Export("Pdf", session.GetLoadedPath(), exportTypes, resultService.GetResultForSession(session));
+            return Export("Pdf", session, exportTypes, resultService);
         }
 
         public byte[] GetXmlExport(Session session, List<ReportExportType> exportTypes, ReportExportUiData uiData, IResultService resultService)
         {
-            return Export("Xml", session.GetLoadedPath(), exportTypes, resultService.GetResultForSession(session));
+            return Export("Xml", session, exportTypes, resultService);
         }
 
         public byte[] GetTxtExport(Session session, List<ReportExportType> exportTypes, ReportExportUiData uiData, IResultService resultService)
         {
-            return Export("Txt", session.GetLoadedPath(), exportTypes, resultService.GetResultForSession(session));
+            return Export("Txt", session, exportTypes, resultService);
         }
 
         public bool VerifyExcelFile(string path, byte[] verificationFileStream)
@@ -62,6 +62,11 @@ namespace Brimerel.MIP.Stubs
         {
             var verdict = VerifyExcelFile(path, verificationFileStream) ? "Verified" : "Not verified";
             return Export(verdict, path, new List<ReportExportType>(), results);
+        }
+
+        private static byte[] Export(string kind, Session session, List<ReportExportType> exportTypes, IResultService resultService)
+        {
+            return Export(kind, session.GetLoadedPath(), exportTypes, resultService.GetResultForSession(session));
         }
 
         private static byte[] Export(string kind, string path, IEnumerable<ReportExportType> exportTypes, IResultTree results)
